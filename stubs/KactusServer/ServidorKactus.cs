@@ -22,8 +22,9 @@ namespace KactusServer
 
         static void Main(string[] args)
         {
-            Abrir(args.Length > 0 ? int.Parse(args[0]) : 8523);
-            Console.WriteLine("Servidor Kactus en el puerto " + (args.Length > 0 ? args[0] : "8523"));
+            int puerto = args.Length > 0 ? int.Parse(args[0]) : 8523;
+            Abrir(puerto);
+            Console.WriteLine("Servidor Kactus en el puerto " + puerto);
             Thread.Sleep(Timeout.Infinite);
         }
 
