@@ -64,7 +64,7 @@ namespace KNMRPILABD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_AceptaUsuarioYRechazaVacio()
+        public void ProgramLogin_AceptaUsuarioYRechazaVacioOServidorPerdido()
         {
             object salida;
             string error;
@@ -72,6 +72,13 @@ namespace KNMRPILABD.Tests
             Assert.Equal(new object[] { "ADMIN" }, salida);
             Assert.Equal(1, kactus.ProgramLogin(new object[] { "ADMIN", "" }, out salida, out error));
             Assert.Contains("vacíos", error);
+            int puertoProceso = PuertoLibre();
+            ReiniciarServidor(puertoProceso);
+            kactus.Set_Appserver("localhost:" + puertoProceso, "KNMRPILAWCF");
+            Entrar();
+            ReiniciarServidor(puertoProceso);
+            Assert.Equal(1, kactus.ProgramLogin(new object[] { "ADMIN", "clave" }, out salida, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]

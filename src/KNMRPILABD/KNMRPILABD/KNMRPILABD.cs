@@ -105,8 +105,8 @@ namespace KNMRPILABD
 
             }
             catch (FaultException ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); }
-            catch (System.ServiceModel.CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
-            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
+            catch (System.ServiceModel.CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 1; }
+            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 1; }
             catch (Exception ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); }
         }
 
