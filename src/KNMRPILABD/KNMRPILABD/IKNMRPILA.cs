@@ -10,7 +10,7 @@ namespace KNMRPILABD
 
     public interface IKNMRPILA
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
         Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
         Int32 Generic(System.Object pDataIN, out System.Object pDataOUT);
         System.DateTime BuscarFechaServidor();

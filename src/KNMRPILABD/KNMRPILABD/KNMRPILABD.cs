@@ -209,11 +209,11 @@ namespace KNMRPILABD
         private ServiceReference.IKNMRPILAWCF com;
         private object g_data_in, g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
-        private void InicializaServer() { Set_Appserver(g_valueA, g_valueB); if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) { throw new System.Runtime.InteropServices.COMException(g_Txterror); } }
-        public void Set_Appserver(string valueA, string valueB) { g_valueA = valueA; g_valueB = valueB; KactusDiscovery.ServiceWrapper<IKNMRPILAWCF> wrapper = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNMRPILAWCF>(valueA, valueB); com = wrapper.Channel; }
+        private void InicializaServer() { Set_Appserver(g_servidor, g_servicio); if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) { throw new System.Runtime.InteropServices.COMException(g_Txterror); } }
+        public void Set_Appserver(string servidor, string servicio) { g_servidor = servidor; g_servicio = servicio; KactusDiscovery.ServiceWrapper<IKNMRPILAWCF> wrapper = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNMRPILAWCF>(servidor, servicio); com = wrapper.Channel; }
         private void OnChannelFaulted(object sender, EventArgs e) { }
         public void Dispose() { if (com != null) { if (((IClientChannel)com).State == CommunicationState.Faulted) { ((IClientChannel)com).Abort(); } else { ((IClientChannel)com).Close(); } } }
 
