@@ -165,8 +165,7 @@ namespace KNMRPILABD
             try
             {
                 object[] _pDataIN = (object[])pDataIN;
-                Int32 return_var = com.GenerarRMT(_pDataIN);
-                return return_var;
+                return com.GenerarRMT(_pDataIN);
             }
             catch (FaultException ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); }
             catch (System.ServiceModel.CommunicationException ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message); }
@@ -213,7 +212,7 @@ namespace KNMRPILABD
         private string g_servicio;
 
         private void InicializaServer() { Set_Appserver(g_servidor, g_servicio); if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) { throw new System.Runtime.InteropServices.COMException(g_Txterror); } }
-        public void Set_Appserver(string servidor, string servicio) { g_servidor = servidor; g_servicio = servicio; KactusDiscovery.ServiceWrapper<IKNMRPILAWCF> wrapper = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNMRPILAWCF>(servidor, servicio); com = wrapper.Channel; }
+        public void Set_Appserver(string servidor, string servicio) { g_servidor = servidor; g_servicio = servicio; com = new KactusDiscovery.ServiceWrapper<IKNMRPILAWCF>(servidor, servicio).Channel; }
         private void OnChannelFaulted(object sender, EventArgs e) { }
         public void Dispose() { if (com != null) { if (((IClientChannel)com).State == CommunicationState.Faulted) { ((IClientChannel)com).Abort(); } else { ((IClientChannel)com).Close(); } } }
 
